@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using System.IO;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+
+namespace com.zenterio {
+	public interface IHoloGenerator {
+		IEnumerable<View3D> showUiToGetViewsToRender(UIDocument uiDoc);
+		IEnumerable<View> showUiToGetSheetsToRender(UIDocument uiDoc);
+		/// <summary>
+		/// Returns a FileInfo, so the sheet location is a file path despite the method name.
+		/// </summary>
+		FileInfo getFolderForSheet(View v, string slideId);
+		DirectoryInfo getFolderForSlices(View3D v, string slideId);
+		void onSheetForViewPlanCreated(View v, long slideId, string sheetPath);
+		/// <summary>
+		/// Called per 3D view with the high- and low-resolution slice image paths; slideId arrives
+		/// as long here but as string in the folder methods.
+		/// </summary>
+		void onSlicesForView3dGenerated(View3D v, long slideId, List<string> highResSlices, List<string> lowResSlices);
+		void onImagesForAllViewsGenerated(UIDocument uiDoc);
+	}
+}
