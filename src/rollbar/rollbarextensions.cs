@@ -395,4 +395,27 @@ namespace rollbar
         public Data data { get; set; }
     }
 
+    [Serializable]
+    public class Data
+    {
+        public string environment { get; set; }
+        public Body body { get; set; }
+        public string level { get; set; }
+        public string platform { get; set; }
+        public string language { get; set; }
+        public string code_version { get; set; }
+        public string title { get; set; }
+        public Request request { get; set; }
+        public Server server { get; set; }
+        public Client client { get; set; }
+    }
+
+    [Serializable]
+    public class Frame
+    {
+        public string filename { get; set; }
+        public int lineno { get; set; }
+        public string method { get; set; }
+    }
+
 }

@@ -1,9 +1,8 @@
 using System;
 using Autodesk.Revit.DB;
+using System.IO;
 using System.Reflection;
-using MvcService;
 using Autodesk.Revit.Creation;
-using System.Windows.Forms;
 using com.zenterio;
 
 

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Reflection;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Autodesk.Revit.UI.Events;
 using Autodesk.Revit.Attributes;
 using Exceptions = Autodesk.Revit.Exceptions;
 using System.Windows.Forms;
@@ -52,6 +51,10 @@ namespace com.zenterio
 					startHoloGeneration(uiapp);
 
 				return Result.Succeeded;
+			}
+			catch (OperationCanceledException)
+			{
+				return Result.Cancelled;
 			}
 			catch (Exception e)
 			{

@@ -79,7 +79,7 @@ namespace com.zenterio
     /// Tries prefix + (i + number of views already starting with prefix), e.g. 3 existing views
     /// give "prefix4" first; if every try up to 4999 fails, the view keeps its default name.
     /// </summary>
-    public static void calcViewName(View3D self, string prefix)
+    public static void calcViewName(this View3D self, string prefix)
     {
       int MAX_VIEWS_TO_CREAE = 5000;
 
@@ -97,7 +97,7 @@ namespace com.zenterio
       }
     }
 
-    public static View3D getViewByName(UIDocument uiDoc, String slideName)
+    public static View3D getViewByName(this UIDocument uiDoc, String slideName)
     {
       // Single throws if two 3D views share the name; null is returned when none match.
       var views = uiDoc.Document.getAll<View3D>().Filter(v => v.Name == slideName);

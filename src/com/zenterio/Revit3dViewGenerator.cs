@@ -2,10 +2,6 @@ using System;
 using System.Collections.Generic;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Mechanical;
-using Autodesk.Revit.DB.Electrical;
-using Autodesk.Revit.DB.Plumbing;
-using MvcService;
 using com.zenterio.datamodel;
 using com.zenterio;
 
@@ -52,8 +48,8 @@ namespace com.zenterio
       Autodesk.Revit.DB.Document doc = uidoc.Document;
       using (Transaction trans = new Transaction(doc))
       {
-        // Without an alignment only the clicked point gets a marker.
-        if (alignmentMessage == null)
+        // A clicked point only gets a marker; otherwise the alignment's hotspots are placed.
+        if (this.pointOf3dView != null)
         {
           trans.Start("Showing icon");
 

@@ -17,7 +17,7 @@ namespace com.zenterio
         }
 
         // HB-757: Add a predefined SketchPlane to empty ViewPlan views
-        public static void createSketchPlaneIfPossible(Document document, View v)
+        public static void createSketchPlaneIfPossible(this Document document, View v)
         {
             try
             {

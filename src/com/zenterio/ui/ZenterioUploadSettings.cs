@@ -8,16 +8,15 @@ namespace com.zenterio.ui
     /// Modal settings dialog; each checkbox writes straight into the passed settings object, so
     /// changes apply even if the user closes without confirming.
     /// </summary>
-    [Obsolete("please use ZenterioUploadSettings instead", error: true)]
-    public class StartHoloGenerationForm : Form
+    public class ZenterioUploadSettings : Form
     {   
         /// <summary>
-        /// Stays false unless the "Select Views to export" button closed the form; closing any
-        /// other way leaves it false.
+        /// Stays false unless the "Select Views to export" button closed the form (with DialogResult.OK);
+        /// closing any other way leaves it false.
         /// </summary>
         internal bool isHoloGenerationConfirmed = false;
         
-        public StartHoloGenerationForm(HbExporterSettings s)
+        public ZenterioUploadSettings(HbExporterSettings s)
         {
             Text = "ZenteRio Add-In";
 
@@ -33,7 +32,7 @@ namespace com.zenterio.ui
                 "Override visual style of all 3D views to 'Consistent Colors'",
                 s.alwaysUseFlatColorsForView3Ds,
                 delegate (CheckBox cb, bool newValue) { s.alwaysUseFlatColorsForView3Ds = newValue; });
-            var bottomPanel = leftPanel.addHorizontalPanel(4, 4, flipContentDirection: false);
+            var bottomPanel = leftPanel.addHorizontalPanel(4, 4, centerInParent: false);
             bottomPanel.addButton("Help", delegate (Button a)
             {
                 System.Diagnostics.Process.Start("https://help.example/revit-plugin");
@@ -41,7 +40,7 @@ namespace com.zenterio.ui
             bottomPanel.addButton("Select Views to export", delegate (Button a)
             {
                 this.isHoloGenerationConfirmed = true;
-                this.Close();
+                this.DialogResult = DialogResult.OK;
             });
 
             // Settings are saved on every close path, including the window's close button, not
