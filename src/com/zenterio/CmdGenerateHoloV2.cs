@@ -242,7 +242,7 @@ namespace com.zenterio
 		private void testPathEncoding()
 		{
 			var f = IO.getDllFolder().getChildDir("unitTests").getChild("test file ! abc.txt");
-			f.Create();
+			f.Create().Dispose();
 
 			var f2 = new FileInfo(Uri.UnescapeDataString(IO.encodeToSaveFilePath(f)));
 		}

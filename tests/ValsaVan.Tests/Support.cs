@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using com.zenterio;
+using RevitHost;
+using Xunit;
+using Assert = Xunit.Assert;
+using AddIn = com.zenterio.ValsaVan;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace AddInTests
+{
+    /// <summary>
+    /// Answers the windows that open while a command runs, in order: each step gets the next window that comes on
+    /// top. Message boxes are closed and their captions kept.
+    /// </summary>
+    public sealed class UiScript : IDisposable
+    {
+        private readonly Queue<Action<System.Windows.Forms.Form>> steps;
+        private readonly Timer timer = new Timer { Interval = 50 };
+        private System.Windows.Forms.Form current;
+        private DateTime currentSince;
+        public readonly List<string> messageBoxes = new List<string>();
+
+        public UiScript(params Action<System.Windows.Forms.Form>[] steps)
+        {
+            this.steps = new Queue<Action<System.Windows.Forms.Form>>(steps);
+            timer.Tick += delegate { tick(); };
+            timer.Start();
+        }
+
+        public int stepsLeft => steps.Count;
+
+        private void tick()
+        {
+            var top = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().LastOrDefault(f => f.Visible);
+            if (top == null)
+                return;
+            if (top == current)
+            {
+                // A window that no step closes would hang the test.
+                if (DateTime.Now - currentSince > TimeSpan.FromSeconds(20))
+                    top.Close();
+                return;
+            }
+            current = top;
+            currentSince = DateTime.Now;
+            if (top.GetType().Name.Contains("MessageBox"))
+            {
+                messageBoxes.Add(top.Text);
+                top.Close();
+            }
+            else if (steps.Count > 0)
+                steps.Dequeue()(top);
+            else
+                top.Close();
+        }
+
+        public void Dispose()
+        {
+            timer.Dispose();
+        }
+
+        public static IEnumerable<Control> controls(Control parent)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                yield return c;
+                foreach (var child in controls(c))
+                    yield return child;
+            }
+        }
+
+        /// <summary>
+        /// Clicks the button or checkbox with that text, as a user would.
+        /// </summary>
+        public static void click(Control parent, string text)
+        {
+            var control = controls(parent).First(c => (c is ButtonBase) && c.Text == text);
+            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
+        }
+
+        public static Action<System.Windows.Forms.Form> clicks(params string[] texts)
+        {
+            return form => { foreach (var text in texts) click(form, text); };
+        }
+    }
+
+    /// <summary>
+    /// Starts the add-in in the host example through its manifest, on the sample model, with default settings and no
+    /// state left from an earlier test.
+    /// </summary>
+    public abstract class HostTest
+    {
+        public static readonly string binFolder = Path.GetDirectoryName(typeof(HostTest).Assembly.Location);
+        protected readonly Host host = Host.Start(Path.Combine(binFolder, "ValsaVan.addin"), Path.Combine(binFolder, "sample-model.json"));
+
+        protected HostTest()
+        {
+            var manager = HbRevitAppManager.instance();
+            manager.alignmentSheetView = null;
+            manager.ResetGetViewToSlideIdMappingDictionary();
+            var webserver = manager.getPluginWebserver(false);
+            if (webserver != null)
+                webserver.alignmentMessage = null;
+            var settings = settingsOfAddIn;
+            foreach (var field in typeof(HbExporterSettings).GetFields())
+                field.SetValue(settings, field.GetValue(new HbExporterSettings()));
+        }
+
+        protected HbExporterSettings settingsOfAddIn => AddIn.getHbApp(host.UIApplication).GetUserSettings();
+
+        protected Document doc => host.UIApplication.ActiveUIDocument.Document;
+
+        protected Document useDocument(Document document)
+        {
+            host.UIApplication.ActiveUIDocument = new UIDocument(document);
+            return document;
+        }
+
+        protected Result run<T>(params Action<System.Windows.Forms.Form>[] answers)
+        {
+            using (new UiScript(answers))
+                return host.Run(host.Buttons.First(b => b.ClassName == typeof(T).FullName));
+        }
+
+        protected List<T> all<T>(Document document) where T : Element
+        {
+            return new FilteredElementCollector(document).OfClass(typeof(T)).Cast<T>().ToList();
+        }
+    }
+}
