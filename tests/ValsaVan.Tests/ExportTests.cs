@@ -60,6 +60,15 @@ namespace AddInTests
         }
 
         [Fact]
+        public void ClosingTheSheetSelectionCancelsTheExport()
+        {
+            var result = run<CmdGenerateHoloV2>(UiScript.clicks("Select Views to export"), form => form.Close());
+
+            Assert.Equal(Result.Cancelled, result);
+            Assert.False(exportFolder.Exists);
+        }
+
+        [Fact]
         public void OnlyViewsOnTheSheetAndItsLevelAreHotspotsAndMappedViewsKeepTheirSlideId()
         {
             var generator = new HoloGenerator(projectName, settingsOfAddIn);

@@ -112,6 +112,21 @@ namespace AddInTests
         }
 
         [Fact]
+        public void WebserverRefusesAMessageWithoutFloorplan()
+        {
+            var webserver = HbRevitAppManager.instance().getPluginWebserver();
+            var actionRan = false;
+            webserver.setOnAlignmentAction(() => actionRan = true);
+            using (var client = new System.Net.Http.HttpClient())
+            {
+                var response = client.PostAsync("http://localhost:" + PluginWebserver.pluginPort + "/", new System.Net.Http.StringContent("{\"mode\": 1}")).Result;
+                Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+            }
+            Assert.False(actionRan);
+            Assert.Null(webserver.alignmentMessage);
+        }
+
+        [Fact]
         public void SlidesWithOneNameGetTwoViews()
         {
             using (new FakeUploader(floorplan("Lobby", "Lobby")))

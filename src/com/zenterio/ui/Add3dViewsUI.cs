@@ -13,6 +13,8 @@ namespace com.zenterio.ui
         public Add3dViewsUI(HbExporterSettings s)
         {
             Text = "ZenteRio Add-In";
+            AutoSize = true;
+            AutoSizeMode = AutoSizeMode.GrowAndShrink;
 
             var leftPanel = this.addVerticalPanel(4, 4);
             leftPanel.addLabel("Add 3D Views", 1.2f);

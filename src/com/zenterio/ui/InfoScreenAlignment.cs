@@ -11,6 +11,8 @@ namespace com.zenterio.ui
         public InfoScreenAlignment(HbExporterSettings s)
         {
             Text = "ZenteRio Add-In";
+            AutoSize = true;
+            AutoSizeMode = AutoSizeMode.GrowAndShrink;
 
             var panel = this.addVerticalPanel(4, 4);
             panel.addLabel("Import Hotspots", 1.2f);

@@ -18,6 +18,8 @@ namespace com.zenterio.ui
         public SheetAlignmentTreeUI(List<View> sheets)
         {
             Text = "ZenteRio Add-In";
+            AutoSize = true;
+            AutoSizeMode = AutoSizeMode.GrowAndShrink;
 
             var panel = this.addVerticalPanel(4, 4);
             panel.addLabel("Select the sheet that was aligned in the uploader", 1.2f);
