@@ -6,6 +6,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.UI;
 using com.zenterio;
+using com.zenterio.datamodel;
 using Xunit;
 using Assert = Xunit.Assert;
 
@@ -77,6 +78,9 @@ namespace AddInTests
         [Fact]
         public void ClickingPlacesAViewAndAMarkerPerPointUntilCancel()
         {
+            // An import earlier in the session left its alignment behind; clicking still only places markers.
+            HbRevitAppManager.instance().getPluginWebserver().alignmentMessage =
+                new AlignmentResponseMessage { floorplanSlide = Slide.newFloorplanSlide("Level 1", "plan.png", 2048, 2048) };
             var result = run<CmdAdd3dViews>(UiScript.clicks("Place views by clicking"), pick("10", "5"), pick("30", "15"),
                 UiScript.clicks("Cancel"));
 
