@@ -18,7 +18,7 @@ namespace AddInTests
 {
     /// <summary>
     /// Answers the windows that open while a command runs, in order: each step gets the next window that comes on
-    /// top. Message boxes are closed and their captions kept.
+    /// top. Message boxes, and windows no step is left for, are closed.
     /// </summary>
     public sealed class UiScript : IDisposable
     {
@@ -26,7 +26,6 @@ namespace AddInTests
         private readonly Timer timer = new Timer { Interval = 50 };
         private System.Windows.Forms.Form current;
         private DateTime currentSince;
-        public readonly List<string> messageBoxes = new List<string>();
 
         public UiScript(params Action<System.Windows.Forms.Form>[] steps)
         {
@@ -34,8 +33,6 @@ namespace AddInTests
             timer.Tick += delegate { tick(); };
             timer.Start();
         }
-
-        public int stepsLeft => steps.Count;
 
         private void tick()
         {
@@ -51,12 +48,7 @@ namespace AddInTests
             }
             current = top;
             currentSince = DateTime.Now;
-            if (top.GetType().Name.Contains("MessageBox"))
-            {
-                messageBoxes.Add(top.Text);
-                top.Close();
-            }
-            else if (steps.Count > 0)
+            if (steps.Count > 0 && !top.GetType().Name.Contains("MessageBox"))
                 steps.Dequeue()(top);
             else
                 top.Close();
