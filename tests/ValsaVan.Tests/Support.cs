@@ -26,6 +26,7 @@ namespace AddInTests
         private readonly Timer timer = new Timer { Interval = 50 };
         private System.Windows.Forms.Form current;
         private DateTime currentSince;
+        private bool answered;
 
         public UiScript(params Action<System.Windows.Forms.Form>[] steps)
         {
@@ -39,18 +40,24 @@ namespace AddInTests
             var top = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().LastOrDefault(f => f.Visible);
             if (top == null)
                 return;
-            if (top == current)
+            if (top != current)
             {
-                // A window that no step closes would hang the test.
-                if (DateTime.Now - currentSince > TimeSpan.FromSeconds(20))
-                    top.Close();
+                current = top;
+                currentSince = DateTime.Now;
+                answered = false;
                 return;
             }
-            current = top;
-            currentSince = DateTime.Now;
-            if (steps.Count > 0 && !top.GetType().Name.Contains("MessageBox"))
-                steps.Dequeue()(top);
-            else
+            // A window is answered once it has stood on top for a tick, so that it is fully shown.
+            if (!answered)
+            {
+                answered = true;
+                if (steps.Count > 0 && !top.GetType().Name.Contains("MessageBox"))
+                    steps.Dequeue()(top);
+                else
+                    top.Close();
+            }
+            // A window that no step closes would hang the test.
+            else if (DateTime.Now - currentSince > TimeSpan.FromSeconds(20))
                 top.Close();
         }
 
