@@ -101,7 +101,6 @@ namespace Autodesk.Revit.DB
 
         public Category Category => CategoryId == BuiltInCategory.INVALID ? null : new Category(CategoryId);
         public Parameter get_Parameter(BuiltInParameter id) => Parameters.FirstOrDefault(p => p.Id == id);
-        public Parameter LookupParameter(string name) => Parameters.FirstOrDefault(p => p.Name == name);
         public virtual BoundingBoxXYZ get_BoundingBox(View view) => null;
     }
 

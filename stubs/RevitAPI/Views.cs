@@ -118,12 +118,14 @@ namespace Autodesk.Revit.DB
 
         public bool SmoothEdges { get; set; }
         public bool EnableSilhouettes { get; set; }
+
+        internal ViewDisplayModel Copy() => (ViewDisplayModel)MemberwiseClone();
     }
 
     public class View3D : View
     {
         private ViewOrientation3D orientation;
-        private readonly ViewDisplayModel displayModel = new ViewDisplayModel();
+        private ViewDisplayModel displayModel = new ViewDisplayModel();
 
         internal View3D(XYZ eye, bool isPerspective)
             : base(new BoundingBoxXYZ { Min = new XYZ(-0.1, -0.1, 0), Max = new XYZ(0.1, 0.1, 1) }, DisplayStyle.Shading)
@@ -141,7 +143,9 @@ namespace Autodesk.Revit.DB
         public override XYZ Origin => orientation.EyePosition;
         public ViewOrientation3D GetOrientation() => orientation;
         public void SetOrientation(ViewOrientation3D newOrientation) => orientation = newOrientation;
-        public ViewDisplayModel GetViewDisplayModel() => displayModel;
+        // A copy, as in Revit: changes take effect only through SetViewDisplayModel.
+        public ViewDisplayModel GetViewDisplayModel() => displayModel.Copy();
+        public void SetViewDisplayModel(ViewDisplayModel model) => displayModel = model.Copy();
 
         // No section box of its own here: a copy of the crop box.
         public BoundingBoxXYZ GetSectionBox() => CropBox;

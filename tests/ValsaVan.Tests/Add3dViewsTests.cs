@@ -52,6 +52,7 @@ namespace AddInTests
             Assert.Equal(new XYZ(10, 10, 8).ToString(), view("Kitchen").GetOrientation().EyePosition.ToString());
             Assert.Equal(new XYZ(30, 5, 8).ToString(), view("Hall").GetOrientation().EyePosition.ToString());
             Assert.True(view("Kitchen").IsPerspective);
+            Assert.True(view("Kitchen").GetViewDisplayModel().SmoothEdges);
             Assert.Equal(3, all<View3D>(document).Count);
         }
 
@@ -81,6 +82,10 @@ namespace AddInTests
             // An import earlier in the session left its alignment behind; clicking still only places markers.
             HbRevitAppManager.instance().getPluginWebserver().alignmentMessage =
                 new AlignmentResponseMessage { floorplanSlide = Slide.newFloorplanSlide("Level 1", "plan.png", 2048, 2048) };
+            // The plan's view range has an unlimited top: no level.
+            var range = plan.GetViewRange();
+            range.SetLevelId(PlanViewPlane.TopClipPlane, ElementId.InvalidElementId);
+            plan.SetViewRange(range);
             var result = run<CmdAdd3dViews>(UiScript.clicks("Place views by clicking"), pick("10", "5"), pick("30", "15"),
                 UiScript.clicks("Cancel"));
 

@@ -40,7 +40,13 @@ namespace AddInTests
         public void ExportWritesImagesAndAProjectWithHotspotsAtTheViews()
         {
             var result = run<CmdGenerateHoloV2>(UiScript.clicks("Select Views to export"), UiScript.clicks("Ground", "Next"),
-                UiScript.clicks("A", "B", "Next"));
+                form =>
+                {
+                    // A search that hides the ticked view A keeps it selected.
+                    UiScript.clicks("A", "B")(form);
+                    UiScript.controls(form).OfType<System.Windows.Forms.RichTextBox>().First().Text = "B";
+                    UiScript.click(form, "Next");
+                });
 
             Assert.Equal(Result.Succeeded, result);
             var floorplan = project.Single(s => s.slideType == Slide.TYPE_FLOORPLAN);

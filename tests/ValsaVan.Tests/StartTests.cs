@@ -117,6 +117,13 @@ namespace AddInTests
             {
                 listener.Close();
             }
+
+            // Nothing listens any more: the failed request goes to onError too.
+            HttpStatusCode unreachable = 0;
+            var handler = new RestExtensions.RestResultHandler<string> { onError = r => unreachable = r.StatusCode };
+            using (var client = new System.Net.Http.HttpClient())
+                handler.handleResp(client.GetAsync("http://localhost:47019/users"));
+            Assert.Equal(HttpStatusCode.ServiceUnavailable, unreachable);
         }
     }
 }

@@ -76,6 +76,7 @@ namespace System.Diagnostics
             });
             b.addButton("Ignore", c => { f.Close(); });
             f.showInNewWindow(windowsShouldUseMinNeededSize: true);
+            f.Dispose();
 
             if (results.stopExecution)
                 throw exception;

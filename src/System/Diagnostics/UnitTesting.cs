@@ -82,6 +82,7 @@ namespace System.Diagnostics
             foreach (var test in sucessfulTests)
                 p.addHorizontalPanel().addLabel("(Ok) " + test.methodToTest.Name + test.durationInMs());
             f.showInNewWindow(windowsShouldUseMinNeededSize: false);
+            f.Dispose();
         }
 
         public string durationInMs()

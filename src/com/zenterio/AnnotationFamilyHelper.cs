@@ -47,7 +47,7 @@ namespace com.zenterio
             try
             {
                 FamilySymbol familySymbol;
-                loadRevitFamily(doc, getFamilyPath().AbsolutePath, SYMBOL_FAMILY_NAME, out familySymbol);
+                loadRevitFamily(doc, getFamilyPath().LocalPath, SYMBOL_FAMILY_NAME, out familySymbol);
                 // If loading failed, familySymbol is null, and the exception here is caught and
                 // logged below.
                 activeView.SetCategoryHidden(familySymbol.Category.Id, hide);
@@ -63,16 +63,16 @@ namespace com.zenterio
             try
             {
                 FamilySymbol symbol = null;
-                loadRevitFamily(doc, getFamilyPath().AbsolutePath, SYMBOL_FAMILY_NAME, out symbol);
+                loadRevitFamily(doc, getFamilyPath().LocalPath, SYMBOL_FAMILY_NAME, out symbol);
 
                 ItemFactoryBase itemFactoryBase = doc.Create;
                 
-                // Any failure, including a null symbol, is swallowed, so no marker appears and
-                // nothing is reported.
+                // Any failure, including a null symbol, is logged, and no marker appears.
                 itemFactoryBase.NewFamilyInstance(pointToShow, symbol, activeView);
             }
-            catch ( Exception)
+            catch (Exception err)
             {
+                Log.e("Can't create marker! err=" + err.Message);
             }
         }
 
@@ -83,7 +83,7 @@ namespace com.zenterio
         {
             try
             {
-                loadRevitFamily(doc, getFamilyPath().AbsolutePath, SYMBOL_FAMILY_NAME, out symbol);
+                loadRevitFamily(doc, getFamilyPath().LocalPath, SYMBOL_FAMILY_NAME, out symbol);
             }
             catch (Exception)
             {

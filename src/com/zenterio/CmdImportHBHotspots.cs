@@ -45,17 +45,19 @@ namespace com.zenterio
 					listOfSheet.AddRange(uiDoc.Document.getAll<View3D>()
 						.Filter(v => v.IsPerspective == false));
 				}
+				// The current view can be used when it is one of the candidate sheets.
+				var currentSheet = listOfSheet.Find(v => v.Id == uiDoc.ActiveView?.Id);
 				if (userSettings.showInfoBoxAlignment)
 				{
 					System.Windows.Forms.Form infoScreenAlignment = new InfoScreenAlignment(userSettings);
 					if (infoScreenAlignment.ShowDialog() == DialogResult.OK)
 					{
-						showSheetAlignmentUI(uiapp, listOfSheet, uiDoc.ActiveView as ViewPlan);
+						showSheetAlignmentUI(uiapp, listOfSheet, currentSheet);
 					}
 				}
 				else
 				{
-					showSheetAlignmentUI(uiapp, listOfSheet, uiDoc.ActiveView as ViewPlan);
+					showSheetAlignmentUI(uiapp, listOfSheet, currentSheet);
 				}
 				return Result.Succeeded;
 			}
@@ -120,9 +122,7 @@ namespace com.zenterio
 							pwsm.mode = 1;
 							pwsm.pluginJsonPath = pngUrl;
 							var pws = HbRevitAppManager.instance().getPluginWebserver();
-							// A null webserver passes this check and then fails at
-							// setOnAlignmentAction; that exception goes to the catch below.
-							if(pws != null && !pws.isServerRunning())
+							if(pws == null || !pws.isServerRunning())
 							{
 								System.Windows.Forms.MessageBox.Show("Can't start uploader, please try again later...", "Linking Failed");
 								return;

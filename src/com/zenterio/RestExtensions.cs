@@ -25,7 +25,7 @@ namespace com.zenterio
                     using (var task = client.GetAsync(self))
                     {
                         // Blocking on Result is fine here since this is already off the calling
-                        // thread; failures come out as unobserved task exceptions.
+                        // thread.
                         results.handleResp(task);
                     }
                 }
@@ -68,12 +68,20 @@ namespace com.zenterio
         public class RestResultHandler<T>
         {
             /// <summary>
-            /// Non-success status codes go to onError; a transport failure throws from Result
-            /// instead.
+            /// Non-success status codes go to onError; so does a transport failure, as Service
+            /// Unavailable.
             /// </summary>
             public virtual void handleResp(Task<HttpResponseMessage> restTask)
             {
-                var response = restTask.Result;
+                HttpResponseMessage response;
+                try
+                {
+                    response = restTask.Result;
+                }
+                catch (AggregateException)
+                {
+                    response = new HttpResponseMessage(System.Net.HttpStatusCode.ServiceUnavailable);
+                }
                 if (response.IsSuccessStatusCode)
                 {
                     using (var task = response.Content.ReadAsStringAsync())

@@ -33,7 +33,7 @@ using Ui = Autodesk.Revit.UI;
 
     public static bool getFarClipPlaneEnabled(this View3D v)
     {
-      return v.LookupParameter("Far Clip Active").AsInteger() == 1;
+      return v.get_Parameter(BuiltInParameter.VIEWER_REAR_CLIP_ACTIVE).AsInteger() == 1;
     }
 
     [Obsolete("Causes https://issues.example/browse/ARMOB-4749 should not be used until known why", false)]
@@ -264,11 +264,15 @@ using Ui = Autodesk.Revit.UI;
       }
 
       // If the file is not found at the composed path, the path handed to the exporter is returned
-      // instead; no check is made that that file exists either, and export errors are swallowed
-      // above.
+      // instead; when neither holds the image, the export failed.
       if (!pathExists(outPath))
       {
         outPath = IEO.FilePath;
+      }
+
+      if (!pathExists(outPath))
+      {
+        throw new Exception("Image export failed for " + outPath);
       }
 
       return outPath;
@@ -319,6 +323,11 @@ using Ui = Autodesk.Revit.UI;
         outPath = IEO.FilePath;
       }
 
+      if (!pathExists(outPath))
+      {
+        throw new Exception("Image export failed for " + outPath);
+      }
+
       return outPath;
     }
 
@@ -361,6 +370,7 @@ using Ui = Autodesk.Revit.UI;
       ViewDisplayModel vdm = view3D.GetViewDisplayModel(); // e.g. Draft rendering quality
       vdm.SmoothEdges = true;
       vdm.EnableSilhouettes = true;
+      view3D.SetViewDisplayModel(vdm);
       view3D.ShadowIntensity = 100;
     }
 
@@ -593,9 +603,9 @@ using Ui = Autodesk.Revit.UI;
       var level = self.getLevel(planeId); // e.g. Level 3
       var viewRange = self.GetViewRange();
       var offset = viewRange.GetOffset(planeId);
-      // Throws a null reference when the plane has no associated level, for example an unlimited
-      // view range.
-      return level.Elevation + offset;
+      // A plane with no associated level, for example an unlimited view range, has no elevation:
+      // NaN.
+      return (level?.Elevation ?? double.NaN) + offset;
     }
 
     // Is the ArmOrb level 0  (will change for each ViewPlan!)

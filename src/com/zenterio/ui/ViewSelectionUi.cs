@@ -147,9 +147,8 @@ namespace com.zenterio.ui
                 throw new OperationCanceledException();
             }
             
-            // The active search filter still applies here, so ticked views hidden by the current
-            // search term are not returned.
-            return filterWrapper.getList().Filter(x => x.selectedInUi).Map(x => x.view);
+            // Every ticked view is returned, also those the current search term hides.
+            return allViews.Filter(x => x.selectedInUi).Map(x => x.view);
         }
 
         private void addCheckboxForEachView<T>(FilterWrapperForList<T> viewsToShow) where T : Autodesk.Revit.DB.View
