@@ -21,7 +21,7 @@ using Ui = Autodesk.Revit.UI;
   * Convenience extension functions to handle Revit-specific behavior and map missing functionality that was lost
   * from 2017 to 2018 (we are porting our previously 2017 extension to 2019).
   */
-  public static class RevitExtensions
+  public static partial class RevitExtensions
   {
     private const double METER_TO_FOOT = 3.28084;
     private const double MIN_FLOOR_HEIGHT_IN_FEET = 6.6;

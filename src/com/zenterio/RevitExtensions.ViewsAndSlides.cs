@@ -6,8 +6,8 @@ using com.zenterio.datamodel;
 
 namespace com.zenterio
 {
-    // some of the oldschool code in plugin is named RevitExtentions. Here we can store newer code to avoid conflicts
-    public static class RevitExtensions2
+    // The newer extensions: views, their relative positions and slides. The older ones stand in RevitExtensions.cs.
+    public static partial class RevitExtensions
     {
         public static void setActiveViewV2(this UIDocument self, View viewToShow)
         {
