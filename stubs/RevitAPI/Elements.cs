@@ -19,7 +19,7 @@ namespace Autodesk.Revit.DB
         public static bool operator !=(ElementId a, ElementId b) => !(a == b);
     }
 
-    public enum BuiltInParameter { INVALID = -1, VIEWER_REAR_CLIP_ACTIVE = -1001001, VIEWER_REAR_CLIP_OFFSET = -1001002, PLAN_VIEW_LEVEL = -1001003 }
+    public enum BuiltInParameter { INVALID = -1, VIEWER_BOUND_ACTIVE_FAR = -1001001, VIEWER_BOUND_OFFSET_FAR = -1001002, PLAN_VIEW_LEVEL = -1001003 }
 
     public enum BuiltInCategory
     {

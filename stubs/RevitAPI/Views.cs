@@ -133,8 +133,8 @@ namespace Autodesk.Revit.DB
             IsPerspective = isPerspective;
             CropBoxActive = isPerspective;
             orientation = new ViewOrientation3D(eye, XYZ.BasisZ, XYZ.BasisY);
-            Parameters.Add(new Parameter(BuiltInParameter.VIEWER_REAR_CLIP_ACTIVE, "Far Clip Active", 1));
-            Parameters.Add(new Parameter(BuiltInParameter.VIEWER_REAR_CLIP_OFFSET, "Far Clip Offset", 100.0));
+            Parameters.Add(new Parameter(BuiltInParameter.VIEWER_BOUND_ACTIVE_FAR, "Far Clip Active", 1));
+            Parameters.Add(new Parameter(BuiltInParameter.VIEWER_BOUND_OFFSET_FAR, "Far Clip Offset", 100.0));
         }
 
         public bool IsPerspective { get; }

@@ -28,18 +28,18 @@ using Ui = Autodesk.Revit.UI;
 
     public static void setFarClipPlaneEnabled(this View3D v, bool enabled)
     {
-      v.get_Parameter(BuiltInParameter.VIEWER_REAR_CLIP_ACTIVE).Set(enabled ? 1 : 0);
+      v.get_Parameter(BuiltInParameter.VIEWER_BOUND_ACTIVE_FAR).Set(enabled ? 1 : 0);
     }
 
     public static bool getFarClipPlaneEnabled(this View3D v)
     {
-      return v.get_Parameter(BuiltInParameter.VIEWER_REAR_CLIP_ACTIVE).AsInteger() == 1;
+      return v.get_Parameter(BuiltInParameter.VIEWER_BOUND_ACTIVE_FAR).AsInteger() == 1;
     }
 
     [Obsolete("Causes https://issues.example/browse/ARMOB-4749 should not be used until known why", false)]
     public static bool setFarClipPlaneDistanceOffset(this View3D v, double distance)
     {
-      return v.get_Parameter(BuiltInParameter.VIEWER_REAR_CLIP_OFFSET).Set(distance);
+      return v.get_Parameter(BuiltInParameter.VIEWER_BOUND_OFFSET_FAR).Set(distance);
     }
 
     public static XYZ getCamPosition(this View3D v)
