@@ -66,7 +66,7 @@ namespace System.Diagnostics
             p.addHorizontalPanel().addLabel(testResults.Count + " Tests executed in class " + typeof(T), 2f);
 
             var failedTests = testResults.Filter(x => x.isFailedTest);
-            var sucessfulTests = testResults.Filter(x => x.isFailedTest == false);
+            var successfulTests = testResults.Filter(x => x.isFailedTest == false);
 
             if (failedTests.Count() > 0)
             {
@@ -78,8 +78,8 @@ namespace System.Diagnostics
                 }
             }
 
-            p.addHorizontalPanel().addLabel(sucessfulTests.Count() + " test(s) passed", 1.5f);
-            foreach (var test in sucessfulTests)
+            p.addHorizontalPanel().addLabel(successfulTests.Count() + " test(s) passed", 1.5f);
+            foreach (var test in successfulTests)
                 p.addHorizontalPanel().addLabel("(Ok) " + test.methodToTest.Name + test.durationInMs());
             f.showInNewWindow(windowsShouldUseMinNeededSize: false);
             f.Dispose();

@@ -218,7 +218,7 @@ namespace com.zenterio
 						{
 							curGuid = HbRevitAppManager.instance().getPluginWebserver(false).alignmentMessage.floorplanSlide.sId;
 						}
-						var pngUrl = v.saveAsImage(g.getFolderForSheet(v, curGuid.ToString()), 4096, ImageFileType.PNG);
+						var pngUrl = v.saveAsImage(g.getFileForSheet(v, curGuid.ToString()), 4096, ImageFileType.PNG);
 						g.onSheetForViewPlanCreated(v, curGuid, pngUrl);
 					}
 					catch (System.Exception e)

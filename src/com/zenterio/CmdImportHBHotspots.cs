@@ -102,7 +102,7 @@ namespace com.zenterio
 						app.ActiveUIDocument.setActiveViewV2(selectedSheet);
 
 						selectedSheet.CropBoxV2();
-						var pngUrl = selectedSheet.SaveImageOfCurrentView(hg.getFolderForSheet(selectedSheet, "sheetForAlignment"));
+						var pngUrl = selectedSheet.SaveImageOfCurrentView(hg.getFileForSheet(selectedSheet, "sheetForAlignment"));
 						HbRevitAppManager.instance().alignmentSheetPath = pngUrl;
 						HbRevitAppManager.instance().alignmentSheetView = selectedSheet;
 						IExternalEventHandler ee = new Revit3dViewGenerator(userSettings);

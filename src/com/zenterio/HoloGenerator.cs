@@ -76,7 +76,7 @@ namespace com.zenterio
 			return pos;
 		}
 
-		public FileInfo getFolderForSheet(View v, string slideId)
+		public FileInfo getFileForSheet(View v, string slideId)
 		{
 			return exportFolder.getChildDir(slideId).getChild("floorplan");
 		}

@@ -7,10 +7,7 @@ namespace com.zenterio {
 	public interface IHoloGenerator {
 		IEnumerable<View3D> showUiToGetViewsToRender(UIDocument uiDoc);
 		IEnumerable<View> showUiToGetSheetsToRender(UIDocument uiDoc);
-		/// <summary>
-		/// Returns a FileInfo, so the sheet location is a file path despite the method name.
-		/// </summary>
-		FileInfo getFolderForSheet(View v, string slideId);
+		FileInfo getFileForSheet(View v, string slideId);
 		DirectoryInfo getFolderForSlices(View3D v, string slideId);
 		void onSheetForViewPlanCreated(View v, long slideId, string sheetPath);
 		/// <summary>

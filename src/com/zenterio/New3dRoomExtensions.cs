@@ -81,9 +81,9 @@ namespace com.zenterio
     /// </summary>
     public static void calcViewName(this View3D self, string prefix)
     {
-      int MAX_VIEWS_TO_CREAE = 5000;
+      int MAX_VIEWS_TO_CREATE = 5000;
 
-      for (int i = 1; i < MAX_VIEWS_TO_CREAE; i++)
+      for (int i = 1; i < MAX_VIEWS_TO_CREATE; i++)
       {
         var roomPrefix = prefix;
         // The count is taken again on each try, so it includes any view renamed meanwhile.

@@ -87,17 +87,16 @@ namespace com.zenterio
                 var xOnScreen = xPercent * boxWidth;
                 var yOnScreen = yPercent * boxHeight;
                 
-                var newEdgeCaseOffsetX = xOnScreen+ cropBox.Min.X;
+                var xInModel = xOnScreen+ cropBox.Min.X;
                 yOnScreen += cropBox.Min.Y;
 
                 // Markers and views sit at the crop box bottom plus the configured height in feet.
-                var zWithOffset = cropBox.Min.Z;
-                XYZ ptBeforeOfsetCorrection = new XYZ(newEdgeCaseOffsetX, yOnScreen, zWithOffset + userSettings.heightOfNew3dViewsInFeet);
+                XYZ hotspotPosition = new XYZ(xInModel, yOnScreen, cropBox.Min.Z + userSettings.heightOfNew3dViewsInFeet);
                 try
                 {
                     // A failed marker is logged and the loop goes on, so the view is still
                     // created.
-                    doc.Create.NewFamilyInstance(ptBeforeOfsetCorrection, familySymbol, uidoc.Document.ActiveView);
+                    doc.Create.NewFamilyInstance(hotspotPosition, familySymbol, uidoc.Document.ActiveView);
                 }
                 catch (Exception err)//catch any error in the operation and just ignore it
                 {
@@ -119,7 +118,7 @@ namespace com.zenterio
                 // views.
                 if (new3dView == null)
                 {
-                    new3dView = New3dRoomExtensions.new3dView(uidoc.Document, ptBeforeOfsetCorrection, slideEntityReferencedByHotspot.slideName, userSettings, false);
+                    new3dView = New3dRoomExtensions.new3dView(uidoc.Document, hotspotPosition, slideEntityReferencedByHotspot.slideName, userSettings, false);
                 }
 
                 // Each view is linked to its slide id whether it was new or reused.

@@ -173,7 +173,7 @@ using Ui = Autodesk.Revit.UI;
       }
     }
 
-    public static bool IsScropeBoxActive(this View3D self)
+    public static bool IsScopeBoxActive(this View3D self)
     {
       var scopeBox = self.getScopeBox();
       var scopeBoxIsEnabled = scopeBox != null;
@@ -402,8 +402,8 @@ using Ui = Autodesk.Revit.UI;
       // The full type name is used both as the button's unique name and as the command class Revit
       // instantiates, so each command type can only be added once per panel.
       string uniqueId = typeof(T).FullName;
-      var pkbd = new PushButtonData(uniqueId, buttonText, IO.getDllPath(Assembly.GetExecutingAssembly()), uniqueId);
-      var pb = panel.AddItem(pkbd) as PushButton;
+      var buttonData = new PushButtonData(uniqueId, buttonText, IO.getDllPath(Assembly.GetExecutingAssembly()), uniqueId);
+      var pb = panel.AddItem(buttonData) as PushButton;
       pb.LargeImage = IO.loadImageInDllFolder(iconFileName, Assembly.GetExecutingAssembly());
       if (tooltipText != null)
       {
@@ -714,48 +714,48 @@ using Ui = Autodesk.Revit.UI;
         // Points are moved into the target space before min/max, so the result is an axis-aligned
         // box in that space.
         var roomPointsInViewSpace = roomPoints.Map(x => transformToUse.OfPoint(x));
-        foreach (var vertex2 in roomPointsInViewSpace)
+        foreach (var vertex in roomPointsInViewSpace)
         {
           if (!isFirstLoopRoomIteration)
           {
             isFirstLoopRoomIteration = true;
-            max_x = vertex2.X;
-            max_y = vertex2.Y;
-            max_z = vertex2.Z;
-            min_x = vertex2.X;
-            min_y = vertex2.Y;
-            min_z = vertex2.Z;
+            max_x = vertex.X;
+            max_y = vertex.Y;
+            max_z = vertex.Z;
+            min_x = vertex.X;
+            min_y = vertex.Y;
+            min_z = vertex.Z;
           }
           else
           {
-            if (max_x < vertex2.X)
+            if (max_x < vertex.X)
             {
-              max_x = vertex2.X;
+              max_x = vertex.X;
             }
 
-            if (max_y < vertex2.Y)
+            if (max_y < vertex.Y)
             {
-              max_y = vertex2.Y;
+              max_y = vertex.Y;
             }
 
-            if (max_z < vertex2.Z)
+            if (max_z < vertex.Z)
             {
-              max_z = vertex2.Z;
+              max_z = vertex.Z;
             }
 
-            if (min_x > vertex2.X)
+            if (min_x > vertex.X)
             {
-              min_x = vertex2.X;
+              min_x = vertex.X;
             }
 
-            if (min_y > vertex2.Y)
+            if (min_y > vertex.Y)
             {
-              min_y = vertex2.Y;
+              min_y = vertex.Y;
             }
 
-            if (min_z > vertex2.Z)
+            if (min_z > vertex.Z)
             {
-              min_z = vertex2.Z;
+              min_z = vertex.Z;
             }
           }
         }
@@ -916,10 +916,10 @@ using Ui = Autodesk.Revit.UI;
         .Where(a => a.type.ViewFamily == ViewFamily.ThreeDimensional)
         .Select(a => a.type);
       // Get Perspective Viewtype:
-      var perspectiveTypes = threeDViewTypes.First();
+      var perspectiveType = threeDViewTypes.First();
 
       return View3D.CreatePerspective(self,
-        perspectiveTypes
+        perspectiveType
           .Id); // Excpetion System.ArgumentException: One or more views are instances of view family of type ViewFamily.Invalid. All new views can be created only from valid view family types.
     }
 
