@@ -2,7 +2,6 @@ using System;
 using Autodesk.Revit.DB;
 using System.IO;
 using System.Reflection;
-using Autodesk.Revit.Creation;
 using com.zenterio;
 
 
@@ -65,10 +64,8 @@ namespace com.zenterio
                 FamilySymbol symbol = null;
                 loadRevitFamily(doc, getFamilyPath().LocalPath, SYMBOL_FAMILY_NAME, out symbol);
 
-                ItemFactoryBase itemFactoryBase = doc.Create;
-                
                 // Any failure, including a null symbol, is logged, and no marker appears.
-                itemFactoryBase.NewFamilyInstance(pointToShow, symbol, activeView);
+                doc.Create.NewFamilyInstance(pointToShow, symbol, activeView);
             }
             catch (Exception err)
             {

@@ -29,7 +29,7 @@ namespace com.zenterio
 		{
 			// The uploader is started only in release builds.
 			if (!DebugBuild.isDebugBuild)
-				HbExtensions.startUploaderAppIfNeeded(IO.getDllFolder(), () => {System.Diagnostics.Process process = System.Diagnostics.Process.GetCurrentProcess(); HbExtensions.BringProcessToFront(process);}, "HoloUploader.exe", "-minimize");
+				HbExtensions.startUploaderAppIfNeeded(IO.getDllFolder(), () => HbExtensions.BringProcessToFront(System.Diagnostics.Process.GetCurrentProcess()), "HoloUploader.exe", "-minimize");
 
 
 			DebugBuild.checkThatDllWasJustBuilt(Assembly.GetExecutingAssembly());

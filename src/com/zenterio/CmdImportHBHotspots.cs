@@ -26,7 +26,7 @@ namespace com.zenterio
 		public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
 		{
 			if (!DebugBuild.isDebugBuild)
-				HbExtensions.startUploaderAppIfNeeded(IO.getDllFolder(), () => { System.Diagnostics.Process process = System.Diagnostics.Process.GetCurrentProcess(); HbExtensions.BringProcessToFront(process); }, "HoloUploader.exe", "-minimize");
+				HbExtensions.startUploaderAppIfNeeded(IO.getDllFolder(), () => HbExtensions.BringProcessToFront(System.Diagnostics.Process.GetCurrentProcess()), "HoloUploader.exe", "-minimize");
 			UIApplication uiapp = commandData.Application;
 			hbPlugin = ValsaVan.getHbApp(uiapp);
 

@@ -85,10 +85,9 @@ namespace com.zenterio
 
       for (int i = 1; i < MAX_VIEWS_TO_CREATE; i++)
       {
-        var roomPrefix = prefix;
         // The count is taken again on each try, so it includes any view renamed meanwhile.
-        var relativeIndex = i + getCountOfExistingHbViews(self.Document, roomPrefix);
-        var possibleNewName = roomPrefix + relativeIndex.ToString();
+        var relativeIndex = i + getCountOfExistingHbViews(self.Document, prefix);
+        var possibleNewName = prefix + relativeIndex.ToString();
         var ret = self.setNameV2(possibleNewName);
         if (ret)
         {

@@ -175,9 +175,7 @@ using Ui = Autodesk.Revit.UI;
 
     public static bool IsScopeBoxActive(this View3D self)
     {
-      var scopeBox = self.getScopeBox();
-      var scopeBoxIsEnabled = scopeBox != null;
-      return scopeBoxIsEnabled;
+      return self.getScopeBox() != null;
     }
 
     /// <summary>
@@ -428,9 +426,8 @@ using Ui = Autodesk.Revit.UI;
 
       var isInsideMin = boxMin.X <= p.X && boxMin.Y <= p.Y && boxMin.Z <= p.Z;
       var isInsideMax = p.X <= boxMax.X && p.Y <= boxMax.Y && p.Z <= boxMax.Z;
-      var isInsideCropBox = isInsideMin && isInsideMax;
 
-      return isInsideCropBox;
+      return isInsideMin && isInsideMax;
     }
 
 
@@ -446,9 +443,8 @@ using Ui = Autodesk.Revit.UI;
         ourCropBoxTemp = self
           .getEnabledCropbox(); // ViewPlan && ViewSchedule need to be enabled first see https://forums.autodesk.com/t5/revit-api-forum/cannot-find-view-elevation-for-the-3d-scheduling-view/td-p/4540518
 
-      if ((self as ViewPlan) != null)
+      if (self is ViewPlan vPlan)
       {
-        var vPlan = (self as ViewPlan);
         var levelOfView = vPlan.getLevel();
         var levelAboveOfView = levelOfView.getLevelAbove();
         ourCropBoxTemp.Min = new XYZ(ourCropBoxTemp.Min.X, ourCropBoxTemp.Min.Y, levelOfView.ProjectElevation);
