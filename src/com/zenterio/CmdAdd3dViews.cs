@@ -153,10 +153,10 @@ namespace com.zenterio
 						// With room names on, a room whose name is already used by a view is
 						// skipped, so names never clash.
 						if (app.ActiveUIDocument.getViewByName(r.Name) == null)
-							doc.new3dView(pos, "HB-Scene ", userSettings, true).setNameV2(r.Name);
+							doc.new3dView(pos, New3dRoomExtensions.ROOM_PREFIX, userSettings, true).setNameV2(r.Name);
 					}
 					else
-						doc.new3dView(pos, "HB-Scene ", userSettings, true).calcViewName("HB-Scene ");
+						doc.new3dView(pos, New3dRoomExtensions.ROOM_PREFIX, userSettings, true).calcViewName(New3dRoomExtensions.ROOM_PREFIX);
 				}
 				trans.Commit();
 			}
