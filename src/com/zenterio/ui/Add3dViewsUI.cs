@@ -5,7 +5,7 @@ using System.Windows.Forms;
 namespace com.zenterio.ui
 {
     /// <summary>
-    /// Modal dialog of the add-3D-views job: edits its settings, then ends with DialogResult.Yes (a view in every
+    /// Modal dialog of the Add 3D Views command: edits its settings, then ends with DialogResult.Yes (a view in every
     /// room), No (place views by clicking) or Cancel (closed).
     /// </summary>
     public class Add3dViewsUI : Form
