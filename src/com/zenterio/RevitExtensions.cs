@@ -682,7 +682,7 @@ using Ui = Autodesk.Revit.UI;
 
       // The flag is true once the first point has seeded the bounds; with no tessellated points,
       // all bounds stay at 0.
-      bool isFirstLoopRoomIteration = false;
+      bool boundsAreSeeded = false;
       double max_x = 0;
       double max_y = 0;
       double max_z = 0;
@@ -712,9 +712,9 @@ using Ui = Autodesk.Revit.UI;
         var roomPointsInViewSpace = roomPoints.Map(x => transformToUse.OfPoint(x));
         foreach (var vertex in roomPointsInViewSpace)
         {
-          if (!isFirstLoopRoomIteration)
+          if (!boundsAreSeeded)
           {
-            isFirstLoopRoomIteration = true;
+            boundsAreSeeded = true;
             max_x = vertex.X;
             max_y = vertex.Y;
             max_z = vertex.Z;
@@ -807,7 +807,7 @@ using Ui = Autodesk.Revit.UI;
 
     private static BoundingBoxXYZ calcMinSizeCropBoxV2(View self, Transform transformToUse)
     {
-      bool isFirstLoopRoomIteration = false;
+      bool boundsAreSeeded = false;
       double max_x = 0;
       double max_y = 0;
       double max_z = 0;
@@ -821,9 +821,9 @@ using Ui = Autodesk.Revit.UI;
         var aBoundingBoxXyz = aSpatialElement.get_BoundingBox(self);
         if (aBoundingBoxXyz != null)
         {
-          if (!isFirstLoopRoomIteration)
+          if (!boundsAreSeeded)
           {
-            isFirstLoopRoomIteration = true;
+            boundsAreSeeded = true;
             max_x = aBoundingBoxXyz.Max.X;
             max_y = aBoundingBoxXyz.Max.Y;
             max_z = aBoundingBoxXyz.Max.Z;
